@@ -1,0 +1,16 @@
+using Encore.Logger;
+using Encore.Utilities;
+using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
+
+namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
+{
+    /// <summary>
+    /// Current public name, bound to the V3 layout.
+    /// </summary>
+    public class HistogramCountersAtOxygenSaturationData : Zentevik.Obtedex.TherapyDataContainers.PSTD.V3.HistogramCountersAtOxygenSaturationDataV3
+    {
+        public HistogramCountersAtOxygenSaturationData() : base() { }
+
+        public HistogramCountersAtOxygenSaturationData(int oximetryValue) : base(oximetryValue) { }
+    }
+}
