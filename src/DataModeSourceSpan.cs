@@ -15,9 +15,9 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
 
         public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end) : base(source, mode, start, end, 0) { }
         /// <summary>
-        /// The modeVariant argument here is not passed on; the variant is stored as 0.
+        /// The modeVariant argument is stored as its flag: BipapWithVAutoSet by name, the rest by number.
         /// </summary>
-        public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariant modeVariant) : base(source, mode, start, end, 0) { }
+        public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariant modeVariant) : base(source, mode, start, end, (TherapyModeVariantFlags)(modeVariant == TherapyModeVariant.BipapWithVAutoSet ? (int)TherapyModeVariantFlags.BipapWithVAutoSetModeFlag : (int)modeVariant)) { }
         public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariantFlags modeVariant) : base(source, mode, start, end, modeVariant) { }
     }
 }

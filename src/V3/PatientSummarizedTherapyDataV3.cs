@@ -102,7 +102,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
             PSTDOp_Status status = PSTDOp_Status.success;
 
             if (summarizedDay == null) {
-                status = PSTDOp_Status.failure_bad_param;
+                status = PSTDOp_Status.failure_bad_input;
                 return status;
             }
 
@@ -148,7 +148,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
             PSTDOp_Status status = PSTDOp_Status.success;
 
             if (summarizedSession == null) {
-                status = PSTDOp_Status.failure_bad_param;
+                status = PSTDOp_Status.failure_bad_input;
                 return status;
             }
 

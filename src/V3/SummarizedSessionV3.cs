@@ -367,7 +367,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
             if (this.SessionEvents != null)
             {
                 sessionEvents.SetAttribute("Count", this.SessionEvents.Count.ToString());
-                foreach (KeyValuePair<PSTD.V3.SessionEvents, List<RelativeTimeData>> sessioneventKvp in this.SessionEvents)
+                foreach (KeyValuePair<SessionEvents, List<RelativeTimeData>> sessioneventKvp in this.SessionEvents)
                 {
                     XmlElement sessioneventXml = document.CreateElement("Event");
                     sessioneventXml.SetAttribute("Type", sessioneventKvp.Key.ToString());

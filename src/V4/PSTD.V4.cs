@@ -176,10 +176,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             // A null argument returns at once without logging, and nothing is added.
             if (summarizedDay == null)
             {
-                status = PSTDOp_Status.failure_null_argument;
+                status = PSTDOp_Status.failure_bad_input;
                 // The assignment above is overwritten by this early return. Only the returned
                 // value matters.
-                return PSTDOp_Status.failure_null_argument;
+                return PSTDOp_Status.failure_bad_input;
             }
 
             DateTime key = summarizedDay.Day;
@@ -234,8 +234,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
 
             if (summarizedSession == null)
             {
-                status = PSTDOp_Status.failure_null_argument;
-                return PSTDOp_Status.failure_null_argument;
+                status = PSTDOp_Status.failure_bad_input;
+                return PSTDOp_Status.failure_bad_input;
             }
 
             // Sessions are keyed by their start time
