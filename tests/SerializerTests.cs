@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Xunit;
+using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.Tests
@@ -137,7 +138,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.Tests
         [Fact]
         public void AContainerThatCannotBeWrittenFailsSerializing()
         {
-            var info = new SessionInfo(Base.TransportTypes.Unknown, Base.TherapyModes.Other, Base.DeviceDataSource.Unknown, "SN1",
+            var info = new SessionInfo(TransportTypes.Unknown, TherapyModes.Other, DeviceDataSource.Unknown, "SN1",
                 Samples.Start, TimeSpan.FromHours(1), 1, false, null, "M1");
 
             string log = CapturedError(() =>

@@ -12,7 +12,7 @@ namespace Encore.Logger
         /// </summary>
         public static void LogError(string message, Exception ex, Type source)
         {
-            Console.Error.WriteLine("ERROR [{0}] {1}: {2}", source == null ? "?" : source.FullName, message, ex);
+            Console.Error.WriteLine("ERROR [{0}] {1}: {2}", source, message, ex);
         }
     }
 }
