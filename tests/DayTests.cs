@@ -116,6 +116,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.Tests
             Assert.True(day.HasPeriodicData());
             Assert.True(day.AddPeriodicChannel(Samples.Channel(1000, Samples.Wavelet(5, 1, 2f), Samples.Wavelet(0, 1, 9f))));
             Assert.False(day.AddPeriodicChannel(Samples.Channel(1000)));
+            Assert.False(day.AddPeriodicChannel(Samples.Channel(1000, Samples.Wavelet(0, 1, 9f))));
             Assert.True(day.AddPeriodicChannel(Samples.Channel(2000)));
 
             Assert.Equal(2, day.PeriodicChannels.Count);

@@ -212,8 +212,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
                 P.MinOfRange == channel.MinOfRange &&
                 P.PeriodInMilliseconds == channel.PeriodInMilliseconds);
 
-            // When a match is found, the call returns false if the incoming channel has no
-            // wavelets, because nothing was merged.
+            // When a match is found, the call returns false if no wavelet was merged, because the
+            // incoming channel has none or every one is already there.
             bool added = false;
             // If we found a compatible channel, just add the wavelets to that to prevent duplicate
             // channels from ending up in the chart
@@ -223,8 +223,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
                 // object itself is not stored.
                 foreach (RelativeTimePeriodicWavelet wavelet in channel.Wavelets.Values)
                 {
-                    existingPeriodicChannel.AddWavelet(wavelet);
-                    added = true;
+                    added |= existingPeriodicChannel.AddWavelet(wavelet);
                 }
             }
             // Otherwise just add the whole channel to our collection
