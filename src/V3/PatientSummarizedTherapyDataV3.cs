@@ -242,10 +242,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
             int daysDataCount = readerToReadContentsFrom.ReadInt32();
 
             for (int i = 0; i < daysDataCount; i++) {
-                // Same ctime key encoding as the sessions; the local name refers to a day key.
-                System.DateTime sessionDate = Conversions.CtimeStructureToDateTime(readerToReadContentsFrom.ReadUInt32());
+                // Same ctime key encoding as the sessions.
+                System.DateTime dayDate = Conversions.CtimeStructureToDateTime(readerToReadContentsFrom.ReadUInt32());
                 SummarizedDay day = readerToReadContentsFrom.ReadBinaryMappedObject<SummarizedDay>();
-                this.SummarizedDays.Add(sessionDate, day);
+                this.SummarizedDays.Add(dayDate, day);
             }
         }
 

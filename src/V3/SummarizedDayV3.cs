@@ -291,7 +291,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                 SortedList<int, List<HistogramCounterAtPressureData>> eventsHistogram = new SortedList<int, List<HistogramCounterAtPressureData>>();
                 for (int j = 0; j < histogramsCount; j++)
                 {
-                    int duration = readerToReadContentsFrom.ReadInt32();
+                    int pressureKey = readerToReadContentsFrom.ReadInt32();
                     int countersCount = readerToReadContentsFrom.ReadInt32();
                     var eventsList = new List<HistogramCounterAtPressureData>();
                     for (int k = 0; k < countersCount; k++)
@@ -300,7 +300,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                     }
                     // Bin keys must be unique within one histogram, and the SortedList keeps them
                     // ascending, which also fixes the order in which they are written back.
-                    eventsHistogram.Add(duration, eventsList);
+                    eventsHistogram.Add(pressureKey, eventsList);
                 }
                 DayHistograms.Add(histType, eventsHistogram);
             }
@@ -319,14 +319,14 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                 SortedList<int, List<HistogramCountersAtOxygenSaturationData>> eventsHistogram = new SortedList<int, List<HistogramCountersAtOxygenSaturationData>>();
                 for (int j = 0; j < histogramsCount; j++)
                 {
-                    int duration = readerToReadContentsFrom.ReadInt32();
+                    int oximetryLevelKey = readerToReadContentsFrom.ReadInt32();
                     int countersCount = readerToReadContentsFrom.ReadInt32();
                     var eventsList = new List<HistogramCountersAtOxygenSaturationData>();
                     for (int k = 0; k < countersCount; k++)
                     {
                         eventsList.Add(readerToReadContentsFrom.ReadBinaryMappedObject<HistogramCountersAtOxygenSaturationData>());
                     }
-                    eventsHistogram.Add(duration, eventsList);
+                    eventsHistogram.Add(oximetryLevelKey, eventsList);
                 }
                 EventsAtOximetryLevelHistogram.Add(histType, eventsHistogram);
             }
@@ -475,19 +475,18 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                     {
                         foreach (KeyValuePair<int, List<HistogramCounterAtPressureData>> counter in pair.Value)
                         {
-                            // The element is named Pressure and carries the bin key, which the
-                            // reader stores under the name duration; both refer to the same Int32
-                            // written before each counter list.
-                            XmlElement histogramDurationNode = document.CreateElement("Pressure");
-                            histogramDurationNode.SetAttribute("value", counter.Key.ToString());
+                            // The element is named Pressure and carries the bin key, the same
+                            // Int32 that is written before each counter list.
+                            XmlElement pressureNode = document.CreateElement("Pressure");
+                            pressureNode.SetAttribute("value", counter.Key.ToString());
                             if (counter.Value != null)
                             {
                                 foreach (var histogramData in counter.Value)
                                 {
-                                    histogramDurationNode.AppendChild(histogramData.ToXml(document));
+                                    pressureNode.AppendChild(histogramData.ToXml(document));
                                 }
                             }
-                            counterNode.AppendChild(histogramDurationNode);
+                            counterNode.AppendChild(pressureNode);
                         }
                     }
                     counterAtMeasuredValueNode.AppendChild(counterNode);
@@ -510,16 +509,16 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                             // Bin keys for the oximetry histograms are shown as O2Saturation
                             // values, using the same Int32 key read in
                             // LoadOximetryHistogramsFromBinaryReader.
-                            XmlElement histogramDurationNode = document.CreateElement("O2Saturation");
-                            histogramDurationNode.SetAttribute("value", counter.Key.ToString());
+                            XmlElement o2SaturationNode = document.CreateElement("O2Saturation");
+                            o2SaturationNode.SetAttribute("value", counter.Key.ToString());
                             if (counter.Value != null)
                             {
                                 foreach (var histogramData in counter.Value)
                                 {
-                                    histogramDurationNode.AppendChild(histogramData.ToXml(document));
+                                    o2SaturationNode.AppendChild(histogramData.ToXml(document));
                                 }
                             }
-                            counterNode.AppendChild(histogramDurationNode);
+                            counterNode.AppendChild(o2SaturationNode);
                         }
                     }
                     counterAtOximetryValueNode.AppendChild(counterNode);

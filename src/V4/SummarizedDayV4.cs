@@ -438,24 +438,24 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
         {
             int oximetryHistogramsCounter = readerToReadContentsFrom.ReadInt32();
 
-            for (int counter1 = 0; counter1 < oximetryHistogramsCounter; counter1++)
+            for (int histogramCounter = 0; histogramCounter < oximetryHistogramsCounter; histogramCounter++)
             {
                 HistogramCounterAtMeasuredValue key = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
 
                 int outterListLength = readerToReadContentsFrom.ReadInt32();
                 SortedList<int, List<HistogramCountersAtOxygenSaturationData>> value = new SortedList<int, List<HistogramCountersAtOxygenSaturationData>>(outterListLength);
 
-                for (int counter2 = 0; counter2 < outterListLength; counter2++)
+                for (int outterCounter = 0; outterCounter < outterListLength; outterCounter++)
                 {
-                    int pressureKey = readerToReadContentsFrom.ReadInt32();
+                    int oximetryLevelKey = readerToReadContentsFrom.ReadInt32();
 
                     int innerListLength = readerToReadContentsFrom.ReadInt32();
                     List<HistogramCountersAtOxygenSaturationData> listOfCounters = new List<HistogramCountersAtOxygenSaturationData>(innerListLength);
-                    for (int counter3 = 0; counter3 < innerListLength; counter3++)
+                    for (int innerCounter = 0; innerCounter < innerListLength; innerCounter++)
                     {
                         listOfCounters.Add(readerToReadContentsFrom.ReadBinaryMappedObject<HistogramCountersAtOxygenSaturationData>());
                     }
-                    value.Add(pressureKey, listOfCounters);
+                    value.Add(oximetryLevelKey, listOfCounters);
                 }
 
                 this.EventsAtOximetryLevelHistogram.Add(key, value);
@@ -686,16 +686,16 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                     {
                         foreach (KeyValuePair<int, List<HistogramCountersAtOxygenSaturationData>> valuePairEvent in OximetryHistogramsAtDay.Value)
                         {
-                            XmlElement objectPressure = document.CreateElement("O2Saturation");
-                            objectPressure.SetAttribute("value", valuePairEvent.Key.ToString());
+                            XmlElement objectO2Saturation = document.CreateElement("O2Saturation");
+                            objectO2Saturation.SetAttribute("value", valuePairEvent.Key.ToString());
                             if (valuePairEvent.Value != null)
                             {
                                 foreach (HistogramCountersAtOxygenSaturationData O2SaturationData in valuePairEvent.Value)
                                 {
-                                    objectPressure.AppendChild(O2SaturationData.ToXml(document));
+                                    objectO2Saturation.AppendChild(O2SaturationData.ToXml(document));
                                 }
                             }
-                            objectHistogramCounter.AppendChild(objectPressure);
+                            objectHistogramCounter.AppendChild(objectO2Saturation);
                         }
                     }
                     objectOximetryEventsAtPressureHistogram.AppendChild(objectHistogramCounter);

@@ -617,14 +617,12 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
                 // Emplace the 'inner' loaded information
                 for (int innerSortedListIndex = 0; innerSortedListIndex < innerSortedListSize; innerSortedListIndex++)
                 {
-                    // The variable name says pressure, but this key indexes the oxygen-saturation
-                    // histogram, as the XML element name O2Saturation shows.
-                    int pressureValueAtCounter = readerToReadContentsFrom.ReadInt32();
+                    int oximetryLevelAtCounter = readerToReadContentsFrom.ReadInt32();
                     int histogramCounterListSize = readerToReadContentsFrom.ReadInt32();
                     var histogramCounterList = new List<HistogramCountersAtOxygenSaturationData>(histogramCounterListSize);
                     for (int index = 0; index < histogramCounterListSize; index++)
                         histogramCounterList.Add(readerToReadContentsFrom.ReadBinaryMappedObject<HistogramCountersAtOxygenSaturationData>());
-                    innerSortedList.Add(pressureValueAtCounter, histogramCounterList);
+                    innerSortedList.Add(oximetryLevelAtCounter, histogramCounterList);
                 }
                 EventsAtOximetryLevelHistogram.Add(histogramCounter, innerSortedList);
             }
@@ -834,16 +832,16 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
                     histogramElement.SetAttribute("Type", histogramCounterInfo.Key.ToString());
                     if (null != histogramCounterInfo.Value)
                     {
-                        foreach (var histogramPressureList in histogramCounterInfo.Value)
+                        foreach (var histogramOximetryList in histogramCounterInfo.Value)
                         {
-                            XmlElement pressureElement = document.CreateElement("O2Saturation");
-                            pressureElement.SetAttribute("value", histogramPressureList.Key.ToString());
-                            if (null != histogramPressureList.Value)
+                            XmlElement o2SaturationElement = document.CreateElement("O2Saturation");
+                            o2SaturationElement.SetAttribute("value", histogramOximetryList.Key.ToString());
+                            if (null != histogramOximetryList.Value)
                             {
-                                foreach (var histogramPressureCounters in histogramPressureList.Value)
-                                    pressureElement.AppendChild(histogramPressureCounters.ToXml(document));
+                                foreach (var histogramOximetryCounters in histogramOximetryList.Value)
+                                    o2SaturationElement.AppendChild(histogramOximetryCounters.ToXml(document));
                             }
-                            histogramElement.AppendChild(pressureElement);
+                            histogramElement.AppendChild(o2SaturationElement);
                         }
                     }
                     dayOximetryHistogramsElement.AppendChild(histogramElement);

@@ -593,20 +593,18 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
             for (int countEvent = 0; countEvent < numHistogramTypes; countEvent++)
             {
                 HistogramCounterAtMeasuredValue type = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
-                int numOximetryCounts = readerToReadContentsFrom.ReadInt32();
+                int numOximetryLevels = readerToReadContentsFrom.ReadInt32();
                 SortedList<int, List<HistogramCountersAtOxygenSaturationData>> histogramPerType = new SortedList<int, List<HistogramCountersAtOxygenSaturationData>>();
-                for (int i = 0; i < numOximetryCounts; i++)
+                for (int i = 0; i < numOximetryLevels; i++)
                 {
-                    // The bucket key here is the oxygen saturation level, even though the list
-                    // variable below is named for pressure.
-                    int oximetryCounts = readerToReadContentsFrom.ReadInt32();
+                    int oximetryLevel = readerToReadContentsFrom.ReadInt32();
                     int eventCounts = readerToReadContentsFrom.ReadInt32();
-                    List<HistogramCountersAtOxygenSaturationData> histogramPerPressure = new List<HistogramCountersAtOxygenSaturationData>();
+                    List<HistogramCountersAtOxygenSaturationData> histogramPerOximetryLevel = new List<HistogramCountersAtOxygenSaturationData>();
                     for (int j = 0; j < eventCounts; j++)
                     {
-                        histogramPerPressure.Add(readerToReadContentsFrom.ReadBinaryMappedObject<HistogramCountersAtOxygenSaturationData>());
+                        histogramPerOximetryLevel.Add(readerToReadContentsFrom.ReadBinaryMappedObject<HistogramCountersAtOxygenSaturationData>());
                     }
-                    histogramPerType.Add(oximetryCounts, histogramPerPressure);
+                    histogramPerType.Add(oximetryLevel, histogramPerOximetryLevel);
                 }
                 EventsAtOximetryLevelHistogram.Add(type, histogramPerType);
             }
