@@ -57,7 +57,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             this.ModeVariant = TherapyModeVariant.None;
             this.IpapCounterAtPressure = 0;
             this.EpapCounterAtPressure = 0;
-            this.ModeVariant = TherapyModeVariant.None;
         }
 
         #region IComparable<HistogramCounterAtPressureData> Members

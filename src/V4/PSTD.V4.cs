@@ -176,9 +176,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             // A null argument returns at once without logging, and nothing is added.
             if (summarizedDay == null)
             {
-                status = PSTDOp_Status.failure_bad_input;
-                // The assignment above is overwritten by this early return. Only the returned
-                // value matters.
                 return PSTDOp_Status.failure_bad_input;
             }
 
@@ -234,7 +231,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
 
             if (summarizedSession == null)
             {
-                status = PSTDOp_Status.failure_bad_input;
                 return PSTDOp_Status.failure_bad_input;
             }
 

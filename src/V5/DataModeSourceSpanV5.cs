@@ -23,7 +23,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
 
         public DataModeSourceSpanV5 ()
         {
-            ;
         }
 
         public DataModeSourceSpanV5(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariantFlags modeVariant)
