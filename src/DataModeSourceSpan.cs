@@ -17,7 +17,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
         /// <summary>
         /// The modeVariant argument is stored as its flag: BipapWithVAutoSet by name, the rest by number.
         /// </summary>
-        public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariant modeVariant) : base(source, mode, start, end, (TherapyModeVariantFlags)(modeVariant == TherapyModeVariant.BipapWithVAutoSet ? (int)TherapyModeVariantFlags.BipapWithVAutoSetModeFlag : (int)modeVariant)) { }
+        public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariant modeVariant) : base(source, mode, start, end, modeVariant == TherapyModeVariant.BipapWithVAutoSet ? TherapyModeVariantFlags.BipapWithVAutoSetModeFlag : (TherapyModeVariantFlags)modeVariant) { }
         public DataModeSourceSpan(DeviceDataSource source, TherapyModes mode, DateTime start, DateTime end, TherapyModeVariantFlags modeVariant) : base(source, mode, start, end, modeVariant) { }
     }
 }

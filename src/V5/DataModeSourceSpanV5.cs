@@ -66,9 +66,9 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
             this.EndDate = this.previousVersion.EndDate;
             // The single V4 enum value BipapWithVAutoSet becomes its V5 flag. Every other value is
             // carried over by its numeric value.
-            this.ModeVariant = (TherapyModeVariantFlags)(this.previousVersion.ModeVariant == TherapyModeVariant.BipapWithVAutoSet
-                                                            ? (int)TherapyModeVariantFlags.BipapWithVAutoSetModeFlag
-                                                            : (int)this.previousVersion.ModeVariant);
+            this.ModeVariant = this.previousVersion.ModeVariant == TherapyModeVariant.BipapWithVAutoSet
+                                   ? TherapyModeVariantFlags.BipapWithVAutoSetModeFlag
+                                   : (TherapyModeVariantFlags)this.previousVersion.ModeVariant;
         }
 
         public enum DataModeSourceSpanTypes

@@ -72,9 +72,9 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
             this.EpapCounterAtPressure = this.previousVersion.EpapCounterAtPressure;
             // Same variant mapping as in the span upgrade: only BipapWithVAutoSet is remapped to
             // its V5 flag.
-            this.ModeVariant = (TherapyModeVariantFlags)(this.previousVersion.ModeVariant == TherapyModeVariant.BipapWithVAutoSet
-                                                            ? (int)TherapyModeVariantFlags.BipapWithVAutoSetModeFlag
-                                                            : (int)this.previousVersion.ModeVariant);
+            this.ModeVariant = this.previousVersion.ModeVariant == TherapyModeVariant.BipapWithVAutoSet
+                                   ? TherapyModeVariantFlags.BipapWithVAutoSetModeFlag
+                                   : (TherapyModeVariantFlags)this.previousVersion.ModeVariant;
         }
 
         //************************************** IComparable **************************

@@ -153,7 +153,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
             HasWaveForm = readerToReadContentsFrom.ReadBoolean();
             // The duration is stored as whole seconds. A 90.7 second session reads back as 90
             // seconds, because the write side truncates TotalSeconds to uint.
-            Duration = TimeSpan.FromSeconds((double)readerToReadContentsFrom.ReadUInt32());
+            Duration = TimeSpan.FromSeconds(readerToReadContentsFrom.ReadUInt32());
             DeviceModelNumber = readerToReadContentsFrom.ReadString();
             ModeVariant = (TherapyModeVariant)readerToReadContentsFrom.ReadByte();
 

@@ -77,7 +77,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
             this.DeviceSerialNumber = String.Empty;
             this.Prescription = new Dictionary<string, string>();
             this.DeviceModelNumber = String.Empty;
-            this.ModeVariant = (TherapyModeVariantFlags)0;
+            this.ModeVariant = TherapyModeVariantFlags.None;
         }
 
         public SessionInfoV6(TransportTypes tt, TherapyModes tMode, DeviceDataSource dataSrc,
@@ -97,7 +97,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
             this.DeviceModelNumber = modelNumber;
             // StandAloneCPAP is mapped to its flag value by name; every other variant keeps its
             // integer value unchanged.
-            this.ModeVariant = (TherapyModeVariantFlags)(tModeVariant == TherapyModeVariant.StandAloneCPAP ? (int)TherapyModeVariantFlags.StandAloneCPAP : (int)tModeVariant);
+            this.ModeVariant = tModeVariant == TherapyModeVariant.StandAloneCPAP ? TherapyModeVariantFlags.StandAloneCPAP : (TherapyModeVariantFlags)tModeVariant;
         }
 
         public SessionInfoV6(TransportTypes tt, TherapyModes tMode, DeviceDataSource dataSrc,
@@ -140,7 +140,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
             {
                 _empty = new SessionInfo(TransportTypes.Unknown, TherapyModes.Unsupported,
                    DeviceDataSource.Unknown, String.Empty, DateTime.MinValue,
-                    TimeSpan.MinValue, 0, false, new Dictionary<string, string>(), String.Empty, (TherapyModeVariantFlags)0);
+                    TimeSpan.MinValue, 0, false, new Dictionary<string, string>(), String.Empty, TherapyModeVariantFlags.None);
             }
 
             return _empty;
@@ -306,7 +306,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
             this.DeviceModelNumber = previousVersion.DeviceModelNumber;
             // Uses the same StandAloneCPAP mapping as the constructor that takes a
             // TherapyModeVariant.
-            this.ModeVariant = (TherapyModeVariantFlags)(previousVersion.ModeVariant == TherapyModeVariant.StandAloneCPAP ? (int)TherapyModeVariantFlags.StandAloneCPAP : (int)previousVersion.ModeVariant);
+            this.ModeVariant = previousVersion.ModeVariant == TherapyModeVariant.StandAloneCPAP ? TherapyModeVariantFlags.StandAloneCPAP : (TherapyModeVariantFlags)previousVersion.ModeVariant;
         }
     }
 }
@@ -324,13 +324,13 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
         public SessionInfo(TransportTypes tt, TherapyModes tMode, DeviceDataSource dataSrc,
     String serialNumber, DateTime start, TimeSpan duration, uint sID, Boolean hasDetailData)
             : base(tt, tMode, dataSrc, serialNumber, start, duration, sID, hasDetailData,
-            new Dictionary<string, string>(), String.Empty, (TherapyModeVariantFlags)0)
+            new Dictionary<string, string>(), String.Empty, TherapyModeVariantFlags.None)
         { }
 
         public SessionInfo(TransportTypes tt, TherapyModes tMode, DeviceDataSource dataSrc,
             String serialNumber, DateTime start, TimeSpan duration, uint sID, Boolean hasDetailData,
             Dictionary<string, string> prescription, string modelNumber)
-            : base(tt, tMode, dataSrc, serialNumber, start, duration, sID, hasDetailData, prescription, modelNumber, (TherapyModeVariantFlags)0)
+            : base(tt, tMode, dataSrc, serialNumber, start, duration, sID, hasDetailData, prescription, modelNumber, TherapyModeVariantFlags.None)
         { }
 
 
