@@ -180,14 +180,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         /// <returns>Duration this wavelet represents.</returns>
         public TimeSpan DurationOfWavelet(RelativeTimePeriodicWavelet wavelet)
         {
-            TimeSpan duration = TimeSpan.Zero;
-            // The arithmetic is uint times int, so the multiplication can overflow before the
-            // value is widened to double. For example, 40 ms times 250 samples gives 10000 ms, or
-            // 10 s. The wavelet's own period is not consulted.
+            // uint times int is computed as a long, so it cannot overflow. For example, 40 ms
+            // times 250 samples gives 10000 ms, or 10 s. The wavelet's own period is not consulted.
             double durationMSec = this.PeriodInMilliseconds * wavelet.PeriodicData.Count;
-            duration = TimeSpan.FromMilliseconds(durationMSec);
-
-            return duration;
+            return TimeSpan.FromMilliseconds(durationMSec);
         }
         #endregion Organization Methods
 
@@ -218,10 +214,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
 
                 // Each wavelet is written as its string key followed by the object. The reader
                 // uses the stored key rather than rebuilding it through CreateWaveletKey.
-                var valuesToReturn = housekeepingInformation.Concat(
-                    this.Wavelets.SelectMany(kvp => new object[] { kvp.Key, kvp.Value }));
-
-                return valuesToReturn.ToArray();
+                return housekeepingInformation.Concat(
+                    this.Wavelets.SelectMany(kvp => new object[] { kvp.Key, kvp.Value })).ToArray();
             }
         }
 

@@ -71,8 +71,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         {
             get
             {
-                // The arithmetic is uint times int, so it can overflow before the conversion to
-                // milliseconds. For example, 20 ms times 500 points gives 10 s.
+                // uint times int is computed as a long, so it cannot overflow. For example, 20 ms
+                // times 500 points gives 10 s.
                 return TimeSpan.FromMilliseconds(this.Period * this.PeriodicData.Count);
             }
         }

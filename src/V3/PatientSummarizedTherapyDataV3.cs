@@ -20,7 +20,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
             this.DSTExactStored = false;
             this.SummarizedSessions = new System.Collections.Generic.SortedList<System.DateTime, SummarizedSession>();
             this.SummarizedDays = new System.Collections.Generic.SortedList<System.DateTime, SummarizedDay>();
-            this.InteractionID = new int?();
+            this.InteractionID = null;
         }
 
         #endregion Constructors
@@ -292,29 +292,27 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
 
             node.AppendChild(summarizedDays);
 
-            {//block
-                // The sessions are dumped after the days, which is the reverse of their binary
-                // order.
-                XmlElement summarizedSessions = document.CreateElement("SummarizedSessions");
+            // The sessions are dumped after the days, which is the reverse of their binary
+            // order.
+            XmlElement summarizedSessions = document.CreateElement("SummarizedSessions");
 
-                if (this.SummarizedSessions != null) {
-                    summarizedSessions.SetAttribute("Count", this.SummarizedSessions.Count.ToString());
+            if (this.SummarizedSessions != null) {
+                summarizedSessions.SetAttribute("Count", this.SummarizedSessions.Count.ToString());
 
-                    foreach (System.Collections.Generic.KeyValuePair<System.DateTime, SummarizedSession> kvp in this.SummarizedSessions) {
-                        XmlElement dateNode = document.CreateElement("Date");
-                        dateNode.SetAttribute("Value", kvp.Key.ToString());
+                foreach (System.Collections.Generic.KeyValuePair<System.DateTime, SummarizedSession> kvp in this.SummarizedSessions) {
+                    XmlElement dateNode = document.CreateElement("Date");
+                    dateNode.SetAttribute("Value", kvp.Key.ToString());
 
-                        System.Xml.XmlNode xmlNode = kvp.Value.ToXml(document);
-                        dateNode.AppendChild(xmlNode);
+                    System.Xml.XmlNode xmlNode = kvp.Value.ToXml(document);
+                    dateNode.AppendChild(xmlNode);
 
-                        summarizedSessions.AppendChild(dateNode);
-                    }
+                    summarizedSessions.AppendChild(dateNode);
                 }
+            }
 
-                node.AppendChild(summarizedSessions);
+            node.AppendChild(summarizedSessions);
 
-                return node;
-            }//block
+            return node;
         }
 
         #endregion Debug
