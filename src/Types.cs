@@ -458,8 +458,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                                // Only the enum key cast to byte and the inner count are written.
                                // The inner SortedList keys are not stored; the loader rebuilds
                                // them from each data item.
-                               object[] innerCount = new object[] { (byte)outterKvp.Key, outterKvp.Value.Count };
-                               return innerCount.Concat(outterKvp.Value.Select(innerKvp => innerKvp.Value).Cast<object>());
+                               object[] keyAndCount = new object[] { (byte)outterKvp.Key, outterKvp.Value.Count };
+                               return keyAndCount.Concat(outterKvp.Value.Select(innerKvp => innerKvp.Value).Cast<object>());
                            }))
           
 
@@ -470,8 +470,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                                 // The inner keys are dropped here as well. On load they are
                                 // rebuilt from OximetryLevel, so a key that differs from its
                                 // item's OximetryLevel does not survive a round trip.
-                                object[] innerCount = new object[] { (byte)outterKvp.Key, outterKvp.Value.Count };
-                                return innerCount.Concat(outterKvp.Value.Select(innerKvp => innerKvp.Value).Cast<object>());
+                                object[] keyAndCount = new object[] { (byte)outterKvp.Key, outterKvp.Value.Count };
+                                return keyAndCount.Concat(outterKvp.Value.Select(innerKvp => innerKvp.Value).Cast<object>());
                            }))
 
                            .Concat(new object[] { Information, Suspect })

@@ -101,7 +101,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         {
             get
             {
-                object[] intRepresentation = new object[]
+                object[] introValues = new object[]
                 {
                     this.Date,
                     (byte)this.Stats.Count
@@ -109,7 +109,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
 
                 // Layout: date, count byte, then a key byte and a float for each entry, in sorted
                 // key order.
-                return intRepresentation.Concat(Stats.SelectMany(kvp => new object[] { (byte)kvp.Key, kvp.Value })).ToArray();
+                return introValues.Concat(Stats.SelectMany(kvp => new object[] { (byte)kvp.Key, kvp.Value })).ToArray();
             }
         }
 

@@ -192,14 +192,14 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                 // object in list order.
                 object[] connectTimes = ConnectTimePOU.Cast<object>().ToArray();
 
-                object[] blowerTimes = new object[]
+                object[] blowerTimesCount = new object[]
                                 {
                                     BlowerTimePOU.Count
                                 };
 
-                object[] blowerTimesCast = BlowerTimePOU.Cast<object>().ToArray();
+                object[] blowerTimes = BlowerTimePOU.Cast<object>().ToArray();
 
-                object[] lastCount = new object[]
+                object[] lastOfDayAndStatisticsCount = new object[]
                                 {
                                     (byte)LastOfDayTherapyMode,
                                     (byte)LastOfDayDeviceDataSource,
@@ -255,12 +255,12 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                     (from outterKvp in EventsAtOximetryLevelHistogram
                      from outterElement in new object[] { (byte)outterKvp.Key, outterKvp.Value.Count }.Concat(from innerKvp in outterKvp.Value from element in new object[] { innerKvp.Key, innerKvp.Value.Count }.Concat(innerKvp.Value.Cast<object>()) select element)
                      select outterElement).ToArray();
-                object[] lastCount2 = new object[] { (byte)LastOfDayModeVariant };
+                object[] lastOfDayModeVariant = new object[] { (byte)LastOfDayModeVariant };
                 // LastOfDayModeVariant goes at the very end of the record, and
                 // LoadFromBinaryReader reads it last, so any new field must keep both sides in the
                 // same order.
-                return day.Concat(intersectingSessions).Concat(time).Concat(connectTimes).Concat(blowerTimes).Concat(blowerTimesCast).Concat(lastCount).Concat(
-                    dayStatistics).Concat(daySettingsCount).Concat(daySettings).Concat(dayEventsCount).Concat(dayEvents).Concat(histogramCounterCount).Concat(histogramCounters).Concat(eventsAtOximetryLevelHistogramCount).Concat(eventsAtOximetryLevelHistogram).Concat(lastCount2).ToArray();
+                return day.Concat(intersectingSessions).Concat(time).Concat(connectTimes).Concat(blowerTimesCount).Concat(blowerTimes).Concat(lastOfDayAndStatisticsCount).Concat(
+                    dayStatistics).Concat(daySettingsCount).Concat(daySettings).Concat(dayEventsCount).Concat(dayEvents).Concat(histogramCounterCount).Concat(histogramCounters).Concat(eventsAtOximetryLevelHistogramCount).Concat(eventsAtOximetryLevelHistogram).Concat(lastOfDayModeVariant).ToArray();
             }
         }
 

@@ -507,13 +507,13 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V5
         {
             // A count of 0 gives an empty list, never null, which keeps ToXml and later saves
             // working.
-            int ITD_POU_Count = readerToReadContentsFrom.ReadInt32();
+            int POUTimeCount = readerToReadContentsFrom.ReadInt32();
             // Connect-time and blower-time POU lists share this layout, an Int32 count followed by
             // the entries, so both loads use this helper.
-            var returningThis = new List<AbsoluteTimeDuration>();
-            for (int index = 0; index < ITD_POU_Count; index++)
-                returningThis.Add(readerToReadContentsFrom.ReadBinaryMappedObject<AbsoluteTimeDuration>());
-            return returningThis;
+            var POUTimes = new List<AbsoluteTimeDuration>();
+            for (int index = 0; index < POUTimeCount; index++)
+                POUTimes.Add(readerToReadContentsFrom.ReadBinaryMappedObject<AbsoluteTimeDuration>());
+            return POUTimes;
         }
 
         /// <summary>
