@@ -7,7 +7,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
     /// <summary>
     /// Current public name, bound to the V5 layout.
     /// </summary>
-    public sealed class HistogramCounterAtPressureData : Zentevik.Obtedex.TherapyDataContainers.PSTD.V5.HistogramCounterAtPressureDataV5
+    public sealed class HistogramCounterAtPressureData : V5.HistogramCounterAtPressureDataV5
     {
         public HistogramCounterAtPressureData() : base() { }
 

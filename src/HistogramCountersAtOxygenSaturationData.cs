@@ -7,7 +7,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
     /// <summary>
     /// Current public name, bound to the V3 layout.
     /// </summary>
-    public class HistogramCountersAtOxygenSaturationData : Zentevik.Obtedex.TherapyDataContainers.PSTD.V3.HistogramCountersAtOxygenSaturationDataV3
+    public class HistogramCountersAtOxygenSaturationData : V3.HistogramCountersAtOxygenSaturationDataV3
     {
         public HistogramCountersAtOxygenSaturationData() : base() { }
 

@@ -45,7 +45,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         {
             // Only the parameterless constructor sets Unknown. The other constructor requires an
             // explicit location.
-            this.LocationLogged = Zentevik.Obtedex.TherapyDataContainers.PTD.EventLocationWithinSession.Unknown;
+            this.LocationLogged = EventLocationWithinSession.Unknown;
         }
 
         /// <summary>

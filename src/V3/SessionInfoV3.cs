@@ -5,6 +5,7 @@ using System.Xml;
 using Encore.Logger;
 using Encore.Utilities;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
     /// <summary>
@@ -24,7 +25,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
         #region Constructors
 
         public SessionInfoV3() {
-            this.ChannelTypes = new System.Collections.Generic.List<Zentevik.Obtedex.TherapyDataContainers.PTD.PeriodicChannelTypes>();
+            this.ChannelTypes = new System.Collections.Generic.List<PeriodicChannelTypes>();
             this.DeviceSerialNumber = System.String.Empty;
         }
 
@@ -32,7 +33,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
         /// Channel types start empty here; HasWaveForm is left false.
         /// </summary>
         public SessionInfoV3(TransportTypes tt, TherapyModes tMode, DeviceDataSource dataSrc, string serialNumber, System.DateTime start, System.TimeSpan duration, uint sID, bool hasDetailData) {
-            this.ChannelTypes = new System.Collections.Generic.List<Zentevik.Obtedex.TherapyDataContainers.PTD.PeriodicChannelTypes>();
+            this.ChannelTypes = new System.Collections.Generic.List<PeriodicChannelTypes>();
             TherapyMode = tMode;
             DataSource = dataSrc;
             DeviceSerialNumber = serialNumber;
@@ -64,7 +65,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
         public bool HasDetailData { get; set; }
         public bool HasWaveForm { get; set; }
         public System.TimeSpan Duration { get; private set; }
-        public System.Collections.Generic.IList<Zentevik.Obtedex.TherapyDataContainers.PTD.PeriodicChannelTypes> ChannelTypes { get; set; }
+        public System.Collections.Generic.IList<PeriodicChannelTypes> ChannelTypes { get; set; }
 
         #endregion Properties
 
@@ -135,7 +136,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {
             // already has channels adds to them.
             int channelTypeCount = readerToReadContentsFrom.ReadInt32();
             for (int i = 0; i < channelTypeCount; i++) {
-                this.ChannelTypes.Add((Zentevik.Obtedex.TherapyDataContainers.PTD.PeriodicChannelTypes)readerToReadContentsFrom.ReadByte());
+                this.ChannelTypes.Add((PeriodicChannelTypes)readerToReadContentsFrom.ReadByte());
             }
         }
 
