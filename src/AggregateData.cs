@@ -2,7 +2,6 @@ using System;
 using Encore.Utilities;
 using Encore.Logger;
 using Zentevik.Obtedex.TherapyDataContainers.DataParsing.Common;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using Encore.Utilities;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
 {

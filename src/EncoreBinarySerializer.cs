@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Encore.Logger;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
 {

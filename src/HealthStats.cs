@@ -1,5 +1,4 @@
 using System;
-using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD.V3;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD

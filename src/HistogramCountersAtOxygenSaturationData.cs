@@ -1,6 +1,5 @@
 using Encore.Logger;
 using Encore.Utilities;
-using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
 {

@@ -5,7 +5,6 @@ using System.Xml;
 
 using Encore.Logger;
 using Encore.Utilities;
-using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 
 namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3 {

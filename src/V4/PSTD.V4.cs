@@ -11,7 +11,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
     using Encore.Utilities;
 
     using Zentevik.Obtedex.TherapyDataContainers.PSTD.V3;
-    using Zentevik.Obtedex.TherapyDataContainers.PSTD.V4;
 
     /// <summary>
     /// Defines a canonical format for Summarized Therapy Data.  The Summarized Therapy Data provides 

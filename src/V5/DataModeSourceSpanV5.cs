@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Encore.Utilities;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD.V4;
 

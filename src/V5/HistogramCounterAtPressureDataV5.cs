@@ -3,8 +3,6 @@ using System.IO;
 using Encore.Logger;
 using Encore.Utilities;
 using System.Xml;
-using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
-using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.DataParsing.Common;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD.V4;
