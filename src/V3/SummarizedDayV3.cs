@@ -236,8 +236,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         {
             // A byte that names no defined Statistics member is still cast and stored; a repeated
             // key throws from Dictionary.Add instead of overwriting as AddDayStatistic does.
-            int sessionStatisticsCount = readerToReadContentsFrom.ReadInt32();
-            for (int i = 0; i < sessionStatisticsCount; i++)
+            int dayStatisticsCount = readerToReadContentsFrom.ReadInt32();
+            for (int i = 0; i < dayStatisticsCount; i++)
             {
                 Statistics statistic = (Statistics)readerToReadContentsFrom.ReadByte();
                 float value = readerToReadContentsFrom.ReadSingle();
@@ -247,8 +247,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
 
         private void LoadDaySettingsFromBinaryReader(BinaryReader readerToReadContentsFrom)
         {
-            int sessionSettingsCount = readerToReadContentsFrom.ReadInt32();
-            for (int i = 0; i < sessionSettingsCount; i++)
+            int daySettingsCount = readerToReadContentsFrom.ReadInt32();
+            for (int i = 0; i < daySettingsCount; i++)
             {
                 Settings setting = (Settings)readerToReadContentsFrom.ReadByte();
                 float value = readerToReadContentsFrom.ReadSingle();
@@ -262,8 +262,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
         /// </summary>
         private void LoadDayEventsFromBinaryReader(BinaryReader readerToReadContentsFrom)
         {
-            int sessionEventsCount = readerToReadContentsFrom.ReadInt32();
-            for (int i = 0; i < sessionEventsCount; i++)
+            int dayEventsCount = readerToReadContentsFrom.ReadInt32();
+            for (int i = 0; i < dayEventsCount; i++)
             {
                 SessionEvents events = (SessionEvents)readerToReadContentsFrom.ReadByte();
                 int eventsCount = readerToReadContentsFrom.ReadInt32();
@@ -385,35 +385,35 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                 IntersectingSessions.TryGetValue(key, out nightlyInfo);
                 sessionNode.AppendChild(nightlyInfo.ToXml(document));
             }
-            XmlElement sessionStatisticsNode = document.CreateElement("DayStatistics");
+            XmlElement dayStatisticsNode = document.CreateElement("DayStatistics");
             // These null checks only affect the XML output; a null collection still fails during
             // serialization.
             if (DayStatistics != null)
             {
-                sessionStatisticsNode.SetAttribute("Count", DayStatistics.Count.ToString());
+                dayStatisticsNode.SetAttribute("Count", DayStatistics.Count.ToString());
                 foreach (KeyValuePair<Statistics, float> pair in DayStatistics)
                 {
                     XmlElement statisticNode = document.CreateElement("Statistic");
                     statisticNode.SetAttribute("Type", pair.Key.ToString());
                     statisticNode.SetAttribute("Value", pair.Value.ToString());
-                    sessionStatisticsNode.AppendChild(statisticNode);
+                    dayStatisticsNode.AppendChild(statisticNode);
                 }
             }
-            sumDayNode.AppendChild(sessionStatisticsNode);
+            sumDayNode.AppendChild(dayStatisticsNode);
 
-            XmlElement sessionSettingsNode = document.CreateElement("DaySettings");
+            XmlElement daySettingsNode = document.CreateElement("DaySettings");
             if (DaySettings != null)
             {
-                sessionSettingsNode.SetAttribute("Count", DaySettings.Count.ToString());
+                daySettingsNode.SetAttribute("Count", DaySettings.Count.ToString());
                 foreach (KeyValuePair<Settings, float> pair in DaySettings)
                 {
                     XmlElement settingNode = document.CreateElement("Setting");
                     settingNode.SetAttribute("Type", pair.Key.ToString());
                     settingNode.SetAttribute("Value", pair.Value.ToString());
-                    sessionSettingsNode.AppendChild(settingNode);
+                    daySettingsNode.AppendChild(settingNode);
                 }
             }
-            sumDayNode.AppendChild(sessionSettingsNode);
+            sumDayNode.AppendChild(daySettingsNode);
 
             XmlElement connectTimePOUsNode = document.CreateElement("ConnectTimePOU");
             if (ConnectTimePOU != null)
@@ -443,10 +443,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
             }
             sumDayNode.AppendChild(blowerTimePOUsNode);
 
-            XmlElement sessionEventsNode = document.CreateElement("DayEvents");
+            XmlElement dayEventsNode = document.CreateElement("DayEvents");
             if (DayEvents != null)
             {
-                sessionEventsNode.SetAttribute("Count", DayEvents.Count.ToString());
+                dayEventsNode.SetAttribute("Count", DayEvents.Count.ToString());
                 foreach (KeyValuePair<SessionEvents, List<RelativeTimeData>> pair in DayEvents)
                 {
                     XmlElement eventNode = document.CreateElement("Event");
@@ -458,10 +458,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V3
                             eventNode.AppendChild(data.ToXml(document));
                         }
                     }
-                    sessionEventsNode.AppendChild(eventNode);
+                    dayEventsNode.AppendChild(eventNode);
                 }
             }
-            sumDayNode.AppendChild(sessionEventsNode);
+            sumDayNode.AppendChild(dayEventsNode);
 
             XmlElement counterAtMeasuredValueNode = document.CreateElement("EventsAtPressureHistogram");
             if (DayHistograms != null)

@@ -287,7 +287,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             {
                 // The count is written first so the reader knows how many key and value pairs
                 // follow.
-                object[] housekeepingInformation = new object[1]
+                object[] housekeepingInformation = new object[]
                     {
                         this.SummarizedSessions.Count,
                     };

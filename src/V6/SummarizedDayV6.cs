@@ -393,7 +393,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
                                 // must stay int.
                                 object[] values = { (Byte)outterKvp.Key, outterKvp.Value.Count };
                                 return values.Concat(outterKvp.Value.SelectMany(
-                                    innerKvp => new object[] { innerKvp.Key, innerKvp.Value.Count}.Cast<object>()    
+                                    innerKvp => new object[] { innerKvp.Key, innerKvp.Value.Count}
                                     .Concat(innerKvp.Value))
                                 ); // concat total count of histogram
                             }
@@ -403,7 +403,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V6
                             outterKvp => {
                                 object[] values = { (Byte)outterKvp.Key, outterKvp.Value.Count };
                                 return values.Concat(outterKvp.Value.SelectMany(
-                                    innerKvp => new object[] { innerKvp.Key, innerKvp.Value.Count}.Cast<object>()    
+                                    innerKvp => new object[] { innerKvp.Key, innerKvp.Value.Count}
                                     .Concat(innerKvp.Value))
                                 ); // concat total count of histogram
                             }
