@@ -552,10 +552,10 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             
             for (int i = 0; i < decodedPairsCount; i++)
             {
-                var stat = (Settings)readerToReadContentsFrom.ReadByte();
+                var setting = (Settings)readerToReadContentsFrom.ReadByte();
                 var val = readerToReadContentsFrom.ReadSingle();
                 // A repeated setting key in the stream throws here, as it does for statistics.
-                SessionSettings.Add(stat, val);
+                SessionSettings.Add(setting, val);
             };
         }
 
@@ -616,7 +616,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             
             for (int i = 0; i < decodedMasterPairsCount; i++)
             {
-                var sessionEvent = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
+                var eventType = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
                 int decodedSecondLevelPairsCount = readerToReadContentsFrom.ReadInt32();
                 
                 var sortedDataByPressure = new SortedList<int, HistogramCounterAtPressureData>();
@@ -632,7 +632,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                 }
 
                 // Each histogram type may appear only once; a repeat throws here.
-                EventsAtPressureHistogram.Add(sessionEvent, sortedDataByPressure);
+                EventsAtPressureHistogram.Add(eventType, sortedDataByPressure);
             }
         }
 
@@ -643,7 +643,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
             
             for (int i = 0; i < decodedMasterPairsCount; i++)
             {
-                var sessionEvent = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
+                var eventType = (HistogramCounterAtMeasuredValue)readerToReadContentsFrom.ReadByte();
                 int decodedSecondLevelPairsCount = readerToReadContentsFrom.ReadInt32();
                 
                 var sortedDataByO2 = new SortedList<int, HistogramCountersAtOxygenSaturationData>();
@@ -656,7 +656,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD.V4
                     sortedDataByO2.Add(data.OximetryLevel, data);
                 }
 
-                EventsAtOximetryLevelHistogram.Add(sessionEvent, sortedDataByO2);
+                EventsAtOximetryLevelHistogram.Add(eventType, sortedDataByO2);
             }
         }
         #endregion
